@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using TypeView = FacePicker.Views.DlgCandidateView;
+using CSCommon.Common.ControlCommon;
+
+namespace FacePicker.ViewModels
+{
+    public class DlgCandidateViewModel : GalaSoft.MvvmLight.ViewModelBase
+    {
+        public DlgCandidateViewModel()
+        {
+        }
+
+        public List<Models.ImageItem> CandidateItems
+        {
+            get
+            {
+                // Returns the shared list itself, so the dialog always shows the candidates
+                // currently held by ContentsManager.Contents.
+                return Models.ContentsManager.Contents.CandidateImageItems;
+            }
+        }
+
+    }
+}
