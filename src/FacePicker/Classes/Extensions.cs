@@ -22,6 +22,13 @@ namespace FacePicker.Classes
 			return new System.Windows.Rect(rect.X, rect.Y, rect.Width, rect.Height);
 		}
 		/// <summary>
+		/// System.Drawing.RectangleをSystem.Windows.Rectに変換する
+		/// </summary>
+		public static System.Windows.Rect ToWindowsRect(this System.Drawing.Rectangle rect)
+		{
+			return new System.Windows.Rect(rect.X, rect.Y, rect.Width, rect.Height);
+		}
+		/// <summary>
 		/// OpenCvのSizeをSystem.Windows.Sizeに変換する
 		/// </summary>
 		public static System.Windows.Size ToWindowsSize(this OpenCvSharp.Size size)

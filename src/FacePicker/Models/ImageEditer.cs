@@ -426,7 +426,7 @@ namespace FacePicker.Models
             _VirtualTrimingRect = GetTrimingRect(internalRecognizedRect, virtualImage.Size());
 
             //認識できていない場合はコピー
-            if (internalRecognizedRect == Rect.Empty)
+            if (internalRecognizedRect == new Rect())
             {
                 _VirtualExpandedImage = virtualImage.Clone();
             }
@@ -447,7 +447,7 @@ namespace FacePicker.Models
             Rect rect = new Rect();
 
             //認識無し？であればデフォルトで作成
-            if (recognizedRect == Rect.Empty)
+            if (recognizedRect == new Rect())
             {
                 // With no face, the largest centred rect of the target aspect ratio is used. A
                 // target wider than the image fills the width, otherwise it fills the height.
@@ -609,7 +609,7 @@ namespace FacePicker.Models
                 // a negative offset becomes a positive shift, a non-negative one needs none.
                 // Example: extRect.X = -40 gives a shift of 40, so the image starts 40 pixels in
                 // from the left of the white canvas.
-                Mat affineMat = new Mat(2, 3, MatType.CV_64FC1, new double[] { 1, 0, (extRect.X > 0) ? 0 : -extRect.X
+                Mat affineMat = Mat.FromPixelData(2, 3, MatType.CV_64FC1, new double[] { 1, 0, (extRect.X > 0) ? 0 : -extRect.X
                                                                                     , 0, 1, (extRect.Y > 0) ? 0 : -extRect.Y });
 
                 // Transparent border mode leaves the destination pixels outside the warped area
@@ -720,7 +720,7 @@ namespace FacePicker.Models
             float[] filtData = {-unsharp/9f, -unsharp/9f, -unsharp/9f,
                                 -unsharp/9f,  1f + 8f * unsharp / 9f, -unsharp/9f,
                                 -unsharp/9f, -unsharp/9f, -unsharp/9f};
-            Mat kernel = new Mat(3, 3, MatType.CV_32FC1, filtData);
+            Mat kernel = Mat.FromPixelData(3, 3, MatType.CV_32FC1, filtData);
             return src.Filter2D(src.Type(), kernel, null, 0, BorderTypes.Reflect101);            
         }
         /// <summary>

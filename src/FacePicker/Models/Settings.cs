@@ -239,13 +239,16 @@ namespace FacePicker.Models
                     catch (Exception)
                     {
                         System.Windows.MessageBox.Show("設定ファイルの読み込みが失敗しました。\r\n設定ファイルは初期化されます。", "エラー", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
-                        // The copy fails if the file is missing, and then the exception leaves the
-                        // getter with _Instance still null.
-                        File.Copy(_XmlFilePath, $"{_XmlFilePath}.{ DateTime.Now.Ticks }.bak");
-                        _Instance = new Settings();
-                        // Save calls Refresh, which clears _Instance. The snapshots below are then
-                        // taken through a reference that is no longer the cached instance.
-                        _Instance.Save();
+                        // An unreadable file is kept as a backup; a missing one has nothing to keep.
+                        if (File.Exists(_XmlFilePath))
+                        {
+                            File.Copy(_XmlFilePath, $"{_XmlFilePath}.{ DateTime.Now.Ticks }.bak");
+                        }
+                        // Save calls Refresh, which clears _Instance, so the defaults are cached
+                        // only after they have been saved.
+                        var defaults = new Settings();
+                        defaults.Save();
+                        _Instance = defaults;
                     }
                     using (StringWriter sw = new StringWriter())
                     {
@@ -293,8 +296,8 @@ namespace FacePicker.Models
         public void Save()
         {
             XmlSerializer xs = new XmlSerializer(typeof(Settings));
-            // Truncate requires the file to exist already; a missing file throws here.
-            using (System.IO.FileStream fs = new System.IO.FileStream(_XmlFilePath, FileMode.Truncate))
+            // Create overwrites the file, or makes it when it is missing.
+            using (System.IO.FileStream fs = new System.IO.FileStream(_XmlFilePath, FileMode.Create))
             {
                 xs.Serialize(fs, this);
             }

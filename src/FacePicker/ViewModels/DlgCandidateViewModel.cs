@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TypeView = FacePicker.Views.DlgCandidateView;
-using CSCommon.Common.ControlCommon;
 
 namespace FacePicker.ViewModels
 {

@@ -1,13 +1,12 @@
 using CSCommon.Draw;
-using CSCommon.Logging;
 using CSCommon.WPF;
-using CSCommon.WPF.Controls;
 using FacePicker.Models;
 using FacePicker.Properties;
 using FacePicker.Views;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
+using Settings = FacePicker.Properties.Settings;
 
 using System;
 using System.Collections.Generic;
