@@ -18,10 +18,6 @@ namespace OpenCvSharp.Extensions
         /// </summary>
         public static Bitmap ToBitmap(this Mat src)
         {
-            if (src.Type() != MatType.CV_8UC3)
-            {
-                throw new NotSupportedException("Only 8-bit 3-channel Mats are supported.");
-            }
             var bitmap = new Bitmap(src.Width, src.Height, PixelFormat.Format24bppRgb);
             BitmapData data = bitmap.LockBits(new Rectangle(0, 0, src.Width, src.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
             try
@@ -58,10 +54,6 @@ namespace OpenCvSharp.Extensions
         /// </summary>
         public static BitmapSource ToBitmapSource(this Mat src)
         {
-            if (src.Type() != MatType.CV_8UC3)
-            {
-                throw new NotSupportedException("Only 8-bit 3-channel Mats are supported.");
-            }
             int width = src.Width;
             int height = src.Height;
             int stride = width * 3;
