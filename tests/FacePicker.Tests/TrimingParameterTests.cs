@@ -32,9 +32,10 @@ namespace FacePicker.Tests
             Assert.Equal(new Rectangle(50, 70, 160, 120), param.GetOuterRect(new Rectangle(100, 100, 60, 60)));
         }
 
+        // Position 0.25 puts the square's centre nearer the top edge, which then limits the ratio.
         [Theory]
-        [InlineData(30, 40, 2.0, 0.3125)]
-        [InlineData(40, 30, 1.5, 0.25)]
+        [InlineData(30, 40, 2.0 / 3, 0.3125)]
+        [InlineData(40, 30, 0.5, 0.25)]
         public void LimitsOfRatioAndPositionFollowTheShortSide(double width, double height, double maxRatio, double maxPosition)
         {
             var param = Param(width, height, 0.5, 0.25);

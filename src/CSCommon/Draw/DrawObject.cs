@@ -422,7 +422,8 @@ namespace CSCommon.Draw
             }
 
             HitTestResult hitResult = VisualTreeHelper.HitTest(_TargeDisplay, tPoint);
-            // VisualHit can be null when nothing is hit at the point, and this line then throws.
+            // Nothing is hit at the point, so there is nothing to grab.
+            if (hitResult == null) return bRet;
             if (hitResult.VisualHit.Equals(dPoints))
             {
                 bRet = true;

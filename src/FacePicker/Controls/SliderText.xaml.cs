@@ -151,12 +151,12 @@ namespace FacePicker.Controls
 			}
 			else
 			{
-				// Truncates toward zero to a multiple of SmallChange; with SmallChange 0 the
-				// remainder is NaN, which is not 0, so NaN is returned.
-				double amari = inValue % SmallChange;
+				// Truncates toward zero to a multiple of SmallChange. The remainder is taken in
+				// decimal, so a step such as 0.1 leaves none from 0.3.
+				decimal amari = (decimal)inValue % (decimal)SmallChange;
 				if (amari != 0)
 				{
-					return inValue - amari;
+					return (double)((decimal)inValue - amari);
 				}
 				else
 				{
@@ -213,7 +213,7 @@ namespace FacePicker.Controls
 		{
 			// Rounds the slider to the nearest SmallChange step; setting Value raises this handler
 			// again with a remainder of 0.
-			double amari = SldValue.Value % SmallChange;
+			double amari = (double)((decimal)SldValue.Value % (decimal)SmallChange);
 			if (Math.Abs(amari) > 0)
 			{
 				if (amari >= SmallChange / 2)

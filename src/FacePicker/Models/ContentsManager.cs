@@ -89,8 +89,8 @@ namespace FacePicker.Models
             {
                 _ImageItems.Add(new ImageItem(file));
             }
-            // Returns true even when no file passed the filter.
-            return true;
+            // False when no file passed the filter.
+            return _ImageItems.Count > 0;
         }
 
         public bool DoRecognize(bool reTriming = false, Action<int, int> progressCallback = null)
@@ -158,6 +158,7 @@ namespace FacePicker.Models
             if (_Candidate == null || _Candidate.Count == 0 || RequiredReloadCandidate)
             {
                 RequiredReloadCandidate = false;
+                _Candidate?.ForEach(img => img.Dispose());
                 _Candidate = new List<ImageItem>();
                 // With no photos the candidate list stays empty, so the next call tries again.
                 if (_ImageItems == null || _ImageItems.Count < 1) { return; }

@@ -82,6 +82,10 @@ namespace FacePicker.Models
         {
             //認識部分矩形を設定
             _VirtualRecognizedRect = dest._VirtualRecognizedRect;
+            _VirtualTrimingRect = dest._VirtualTrimingRect;
+            _InternalImageSize = dest._InternalImageSize;
+            _InternalExpandedImageRect = dest._InternalExpandedImageRect;
+            _TrimingParameter = dest._TrimingParameter;
 
             //画像の作成
             _VirtualExpandedImage = dest._VirtualExpandedImage.Clone();
@@ -171,18 +175,21 @@ namespace FacePicker.Models
 
                 Mat converted = OpenCvSharp.Extensions.BitmapConverter.ToMat(bitmap);
 
-                // _InternalImageSize is only updated when the image is shrunk. A small image
-                // therefore keeps whatever size was stored earlier.
                 if (converted.Width > Settings.settings.InternalImageSize ||
                    converted.Height > Settings.settings.InternalImageSize)
                 {
                     // 縮小変換の指定
                     converted = this.GetResizeImage(converted, Settings.settings.InternalImageSize);
-                    _InternalImageSize = converted.Size();
                 }
+                _InternalImageSize = converted.Size();
 
                 // 顔認識の範囲無しで画像更新
-                SetRecognizedRect(new Rect(), OpenCvSharp.Extensions.BitmapConverter.ToMat(bitmap), converted);
+                _VirtualExpandedImage?.Dispose();
+                using (Mat rotated = OpenCvSharp.Extensions.BitmapConverter.ToMat(bitmap))
+                {
+                    SetRecognizedRect(new Rect(), rotated, converted);
+                }
+                bitmap.Dispose();
             }
             GC.Collect();
         }
@@ -271,7 +278,7 @@ namespace FacePicker.Models
                                     , System.Drawing.Rectangle rect
                                     , int size)
         {
-            Bitmap bitmap = new Bitmap(rect.Width, rect.Height);
+            Bitmap bitmap = null;
             Rect transRect = new Rect();
 
             using (Mat src = new Mat(filePath, ImreadModes.Color))
@@ -328,17 +335,18 @@ namespace FacePicker.Models
                 {
                     // 縮小変換の指定
                     dispImg = this.GetResizeImage(image, Settings.settings.InternalImageSize);
-                    _InternalImageSize = dispImg.Size();
                 }
                 else
                 {
                     dispImg = image;
                 }
+                _InternalImageSize = dispImg.Size();
 
                 // The face rect is first converted back to internal coordinates, because
                 // SetRecognizedRect applies the expansion and shift again from scratch with the
                 // new parameter.
                 SetRecognizedRect(InternalRecognizedRect, image, dispImg);
+                if (dispImg != image) dispImg.Dispose();
             }
         }
         #endregion
@@ -361,12 +369,12 @@ namespace FacePicker.Models
                 {
                     // 縮小変換の指定
                     dispImg = this.GetResizeImage(image, Settings.settings.InternalImageSize);
-                    _InternalImageSize = dispImg.Size();
                 }
                 else
                 {
                     dispImg = image;
                 }
+                _InternalImageSize = dispImg.Size();
 
                 // グレイスケール変換
                 using (Mat grayImg = this.GetGrayImage(dispImg))
@@ -404,6 +412,7 @@ namespace FacePicker.Models
                             // default crop.
                             SetRecognizedRect(rect, image, dispImg);
                         }
+                        if (dispImg != image) dispImg.Dispose();
                     }
                 }
             }
@@ -429,6 +438,7 @@ namespace FacePicker.Models
             if (internalRecognizedRect == new Rect())
             {
                 _VirtualExpandedImage = virtualImage.Clone();
+                _InternalExpandedImageRect = new Rect(0, 0, virtualImage.Width, virtualImage.Height);
             }
             else
             {
@@ -634,7 +644,7 @@ namespace FacePicker.Models
             //グレイスケール変換
             try
             {
-                src.CvtColor(ColorConversionCodes.BGR2GRAY);
+                src = src.CvtColor(ColorConversionCodes.BGR2GRAY);
             }
             catch
             {

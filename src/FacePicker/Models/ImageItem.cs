@@ -672,13 +672,12 @@ namespace FacePicker.Models
         {
             if (_EditingFilePath == "")
             {
-                // The first rotation copies the source into the temporary folder and overwrites
-                // any file there with the same name, so two sources with the same file name share
-                // one copy.
-                _EditingFilePath = Path.Combine(App.TemporaryFolderPath, Path.GetFileName(_SourceFilePath));
-                if (!Directory.Exists(App.TemporaryFolderPath))
+                // The first rotation copies the source into a folder of its own under the temporary
+                // folder, so two sources with the same file name get separate copies.
+                _EditingFilePath = Path.Combine(App.TemporaryFolderPath, Guid.NewGuid().ToString("N"), Path.GetFileName(_SourceFilePath));
+                if (!Directory.Exists(Path.GetDirectoryName(_EditingFilePath)))
                 {
-                    Directory.CreateDirectory(App.TemporaryFolderPath);
+                    Directory.CreateDirectory(Path.GetDirectoryName(_EditingFilePath));
                 }
                 System.IO.File.Copy(_SourceFilePath, _EditingFilePath, true);
             }
@@ -688,9 +687,12 @@ namespace FacePicker.Models
                 int exifOrientation = 0;
                 using (FileStream fs = new System.IO.FileStream(_EditingFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    image = (Bitmap)Bitmap.FromStream(fs);
-                    // The stream is closed right after the orientation is read, before Save writes
-                    // to the same path.
+                    // The image reads from a copy in memory, which it keeps open for its lifetime,
+                    // so the file can be closed right after the orientation is read, before Save
+                    // writes to the same path.
+                    MemoryStream ms = new MemoryStream();
+                    fs.CopyTo(ms);
+                    image = (Bitmap)Bitmap.FromStream(ms);
                     exifOrientation = GetExifOrientation(image);
                 }
                 // The EXIF orientation (0 to 3 quarter turns) is added to the requested turn, so
@@ -718,7 +720,7 @@ namespace FacePicker.Models
             }
             finally
             {
-                image.Dispose();
+                image?.Dispose();
             }
             // Detection runs again on the rotated file, which replaces the crop and the original
             // rectangle.
@@ -808,7 +810,8 @@ namespace FacePicker.Models
                 additional = $"_{additional}";
             }
             string nameForSave = $"{Path.GetFileNameWithoutExtension(SourceFilePath)}{additional}";
-            string extension = Path.GetExtension(SourceFilePath);
+            // The names are checked with the extension the file is saved with, not the source's.
+            string extension = Settings.settings.SavedFileFormat;
             string pathForSave = Path.Combine(path, $"{nameForSave}{extension}");
             // Tries name, name_1 through name_9. If all ten exist, a name built from the tick
             // count is used instead.

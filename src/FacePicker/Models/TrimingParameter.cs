@@ -66,8 +66,10 @@ namespace FacePicker.Models
 			{
 				double minSize = _ImageWidth > _ImageHeight ? _ImageHeight : _ImageWidth;
 				double mergin = (0.5 - _Position) * _ImageHeight;
-				// Example: 30x40, Position 0: minSize 30, mergin 20, result 2*(40-20)/30 = 1.33.
-				return 2 * (_ImageHeight - mergin) / minSize;
+				// The square's centre lies mergin below the top, so the nearer of the top and bottom
+				// edges limits it. Example: 30x40, Position 0.25: minSize 30, mergin 10, result
+				// 2*10/30 = 0.67.
+				return 2 * Math.Min(mergin, _ImageHeight - mergin) / minSize;
 			}
 		}
 

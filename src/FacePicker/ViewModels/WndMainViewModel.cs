@@ -631,8 +631,7 @@ namespace FacePicker.ViewModels {
                 Settings.Default.LastOpenedFolderPath = Path.GetDirectoryName(files[0]);
                 Settings.Default.Save();
 
-                ContentsManager.Contents.LoadImages(files);
-                return true;
+                return ContentsManager.Contents.LoadImages(files);
             }
         }
 
@@ -650,9 +649,7 @@ namespace FacePicker.ViewModels {
                 Settings.Default.LastOpenedFolderPath = dir;
                 Settings.Default.Save();
 
-                // Folder loading returns true even if the folder holds no images.
-                ContentsManager.Contents.LoadImages(dir);
-                return true;
+                return ContentsManager.Contents.LoadImages(dir);
             }
         }
 

@@ -14,6 +14,7 @@ namespace FacePicker.Views
     {
         private bool _AutoClose = true;
         private Action<Progress> _Action = null;
+        private Exception _Error = null;
         public Progress()
         {
             InitializeComponent();
@@ -39,7 +40,11 @@ namespace FacePicker.Views
             // action runs.
             wnd.ShowDialog(owner);
 
-            if (completeMessage != "")
+            if (wnd._Error != null)
+            {
+                MessageBox.Show(wnd._Error.Message, "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            else if (completeMessage != "")
             {
                 MessageBox.Show(completeMessage, "顔写真トリミング（体験版）", MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -72,14 +77,22 @@ namespace FacePicker.Views
             }
             // The action runs off the UI thread so the progress bar keeps repainting. The 500 ms
             // pause keeps the final state visible before the dialog closes.
-            await Task.Run(() =>
+            try
             {
-                _Action(this);
-                Thread.Sleep(500);
-            });
+                await Task.Run(() =>
+                {
+                    _Action(this);
+                    Thread.Sleep(500);
+                });
+            }
+            catch (Exception ex)
+            {
+                // The overlay closes and Run shows the error in place of the completion message.
+                _Error = ex;
+            }
             // With autoClose false the overlay stays open after the action ends, and some other
             // code must close it.
-            if (_AutoClose)
+            if (_AutoClose || _Error != null)
             {
                 DialogResult = true;
             }
