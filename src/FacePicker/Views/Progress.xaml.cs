@@ -90,8 +90,8 @@ namespace FacePicker.Views
                 // The overlay closes and Run shows the error in place of the completion message.
                 _Error = ex;
             }
-            // With autoClose false the overlay stays open after the action ends, and some other
-            // code must close it.
+            // With autoClose false the overlay stays open after the action succeeds, and some
+            // other code must close it.
             if (_AutoClose || _Error != null)
             {
                 DialogResult = true;
