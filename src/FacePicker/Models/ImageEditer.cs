@@ -120,10 +120,8 @@ namespace FacePicker.Models
                 // Maps virtual (expanded-image) coordinates back to the resized internal image by
                 // adding the expanded image's origin. This undoes the shift done in
                 // GetExpandedImage.
-                int  tmpTop = _InternalExpandedImageRect.Top + _VirtualTrimingRect.Top;
-
                 return new Rect(_InternalExpandedImageRect.Left + _VirtualTrimingRect.Left
-                    , tmpTop
+                    , _InternalExpandedImageRect.Top + _VirtualTrimingRect.Top
                     , _VirtualTrimingRect.Width
                     , _VirtualTrimingRect.Height);
             }
@@ -135,10 +133,8 @@ namespace FacePicker.Models
         {
             get
             {
-                int tmpTop = _InternalExpandedImageRect.Top + _VirtualRecognizedRect.Top;
-
                 return new Rect(_InternalExpandedImageRect.Left + _VirtualRecognizedRect.Left
-                    , tmpTop
+                    , _InternalExpandedImageRect.Top + _VirtualRecognizedRect.Top
                     , _VirtualRecognizedRect.Width
                     , _VirtualRecognizedRect.Height);
             }
@@ -203,7 +199,7 @@ namespace FacePicker.Models
             _VirtualTrimingRect = rect;
             // The given rect is taken as the trimming rect, and the face rect is derived from it
             // with the parameter's inner-rect rule.
-            _VirtualRecognizedRect = ((System.Drawing.Rectangle)_TrimingParameter.GetInnerRect(rect.ToDrawingRect())).ToCvRect();
+            _VirtualRecognizedRect = _TrimingParameter.GetInnerRect(rect.ToDrawingRect()).ToCvRect();
         }
 
         /// <summary>
@@ -379,41 +375,39 @@ namespace FacePicker.Models
                 // グレイスケール変換
                 using (Mat grayImg = this.GetGrayImage(dispImg))
                 {
+                    using (var cascade = new CascadeClassifier("haarcascade_frontalface_default.xml"))
                     {
-                        using (var cascade = new CascadeClassifier("haarcascade_frontalface_default.xml"))
+                        Rect rect = new Rect();
+                        try
                         {
-                            Rect rect = new Rect();
-                            try
+                            OpenCvSharp.Size? minSize = null;
+                            OpenCvSharp.Size? maxSize = null;
+                            if (Settings.settings.CvMinSize.HasValue)
                             {
-                                OpenCvSharp.Size? minSize = null;
-                                OpenCvSharp.Size? maxSize = null;
-                                if (Settings.settings.CvMinSize.HasValue)
-                                {
-                                    minSize = new OpenCvSharp.Size((int)Settings.settings.CvMinSize.Value, (int)Settings.settings.CvMinSize.Value);
-                                }
-                                if (Settings.settings.CvMaxSize.HasValue)
-                                {
-                                    maxSize = new OpenCvSharp.Size((int)Settings.settings.CvMaxSize.Value, (int)Settings.settings.CvMaxSize.Value);
-                                }
-                                // 顔認識
-                                OpenCvSharp.Rect[] dispSize = cascade.DetectMultiScale(grayImg, Settings.settings.CvScaleFactor, Settings.settings.CvMinNeighbors, 0, minSize, maxSize);
-
-                                //複数あった場合は先頭を対象とする
-                                if (withDetect && dispSize.Length != 0)
-                                {
-                                    rect = dispSize[0];
-                                }
+                                minSize = new OpenCvSharp.Size((int)Settings.settings.CvMinSize.Value, (int)Settings.settings.CvMinSize.Value);
                             }
-                            catch (Exception)
+                            if (Settings.settings.CvMaxSize.HasValue)
                             {
-                            } //ここ入ったらエラー出てる
+                                maxSize = new OpenCvSharp.Size((int)Settings.settings.CvMaxSize.Value, (int)Settings.settings.CvMaxSize.Value);
+                            }
+                            // 顔認識
+                            OpenCvSharp.Rect[] faces = cascade.DetectMultiScale(grayImg, Settings.settings.CvScaleFactor, Settings.settings.CvMinNeighbors, 0, minSize, maxSize);
 
-                            // Runs even if detection threw, so an empty rect still produces the
-                            // default crop.
-                            SetRecognizedRect(rect, image, dispImg);
+                            //複数あった場合は先頭を対象とする
+                            if (withDetect && faces.Length != 0)
+                            {
+                                rect = faces[0];
+                            }
                         }
-                        if (dispImg != image) dispImg.Dispose();
+                        catch (Exception)
+                        {
+                        } //ここ入ったらエラー出てる
+
+                        // Runs even if detection threw, so an empty rect still produces the
+                        // default crop.
+                        SetRecognizedRect(rect, image, dispImg);
                     }
+                    if (dispImg != image) dispImg.Dispose();
                 }
             }
             GC.Collect();
