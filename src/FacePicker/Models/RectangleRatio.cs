@@ -37,9 +37,7 @@ namespace FacePicker.Models
         {
             // All four ratios become the same value, so HeightRatio and WidthRatio both equal
             // ratio.
-            double wRatio = LeftRatio = RightRatio = ratio;
-            double hRatio = BottomRatio = wRatio;
-            TopRatio = hRatio;
+            TopRatio = BottomRatio = LeftRatio = RightRatio = ratio;
         }
         /// <summary>
         /// 高さ比率、幅比率の値で初期化
@@ -55,13 +53,13 @@ namespace FacePicker.Models
         /// 上下左右の個別比率で初期化
         /// </summary>
         /// <param name="topRatio"></param>
-        /// <param name="bottomRation"></param>
+        /// <param name="bottomRatio"></param>
         /// <param name="leftRatio"></param>
         /// <param name="rightRatio"></param>
-        public RectangleRatio(double topRatio, double bottomRation, double leftRatio, double rightRatio)
+        public RectangleRatio(double topRatio, double bottomRatio, double leftRatio, double rightRatio)
         {
             TopRatio = topRatio;
-            BottomRatio = bottomRation;
+            BottomRatio = bottomRatio;
             LeftRatio = leftRatio;
             RightRatio = rightRatio;
         }

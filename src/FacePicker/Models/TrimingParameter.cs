@@ -182,7 +182,7 @@ namespace FacePicker.Models
 			double height = innerRect.Height / Ratio;
 			// Stretches the shorter axis so the outer rect keeps the image's aspect ratio around
 			// the square.
-			if ((double)ImageHeight / (double)ImageWidth > (double)innerRect.Height / (double)innerRect.Width)
+			if (ImageHeight / ImageWidth > (double)innerRect.Height / innerRect.Width)
 			{		// 縦余白領域がある場合。余白をコンテンツの比率と等価高さで設定
 				height = width * ImageHeight / ImageWidth;
 			}
@@ -217,19 +217,19 @@ namespace FacePicker.Models
 		private bool ValidateTrimingParameter(int inWidth = 0, int inHeight = 0, double inRatio = 0, double inPosition = 0)
 		{
 			//画面幅外にクロッピングエリアが出ないように確認する
-			double wi = inWidth == 0 ? _ImageWidth : inWidth;
-			double he = inHeight == 0 ? _ImageHeight : inHeight;
-			double ra = inRatio == 0 ? _Ratio : inRatio;
-			double po = inPosition == 0 ? _Position : inPosition;
+			double width = inWidth == 0 ? _ImageWidth : inWidth;
+			double height = inHeight == 0 ? _ImageHeight : inHeight;
+			double ratio = inRatio == 0 ? _Ratio : inRatio;
+			double position = inPosition == 0 ? _Position : inPosition;
 			// A zero in any field counts as not yet set, so the check passes without testing
 			// bounds.
-			if (wi == 0 || he == 0 || ra == 0 || po == 0)
+			if (width == 0 || height == 0 || ratio == 0 || position == 0)
 				return true;
 			
-			int size = (int)Math.Round((wi > he ? he : wi) * ra);
+			int size = (int)Math.Round((width > height ? height : width) * ratio);
 			// Top edge of the square in pixels, found the same way as in GetInnerRect.
-			int top = (int)Math.Round((int)Math.Round((0.5 - po) * he) - size / 2.0);
-			int left = (int)Math.Round((wi - size) / 2.0);
+			int top = (int)Math.Round((int)Math.Round((0.5 - position) * height) - size / 2.0);
+			int left = (int)Math.Round((width - size) / 2.0);
 			return top > 0 && left > 0 && ImageHeight > (top + size) && ImageWidth > (left + size);
 		}
 	}
