@@ -483,8 +483,7 @@ namespace FacePicker.Models
                 // original aspect ratio. With a 400x500 original (ratio 1.25), a height of 250
                 // gives a width of 200.
                 double imageRatio = (double)_OriginalRect.Height / _OriginalRect.Width;
-                double height = (int)before.Y - Top;
-                candidate.Height = (int)height;
+                candidate.Height = (int)before.Y - Top;
                 candidate.Width = (int)Math.Round(candidate.Height / imageRatio);
                 if (ValidateTargetRect(candidate))
                 {
@@ -510,8 +509,7 @@ namespace FacePicker.Models
                 double imageRatio = (double)_OriginalRect.Height / _OriginalRect.Width;
                 // Dragging the right edge keeps Top and Left fixed. With ratio 1.25, a width of
                 // 200 gives a height of 250.
-                double width = (int)before.X - Left;
-                candidate.Width = (int)width;
+                candidate.Width = (int)before.X - Left;
                 candidate.Height = (int)Math.Round(candidate.Width * imageRatio);
                 if (ValidateTargetRect(candidate))
                 {
