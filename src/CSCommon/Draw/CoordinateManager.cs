@@ -103,11 +103,11 @@ namespace CSCommon.Draw
             // The steps are appended in order: move the image center to the origin, then scale,
             // then move to the destination center. Changing the order would change where the image
             // lands.
-            Matrix Matrix = new Matrix();
-            Matrix.Translate(-imageWidth / 2, -imageHeight / 2, MatrixOrder.Append);
-            Matrix.Scale(factor, factor, MatrixOrder.Append);
-            Matrix.Translate(dstWidth / 2, dstHeight / 2, MatrixOrder.Append);
-            return Matrix;
+            Matrix matrix = new Matrix();
+            matrix.Translate(-imageWidth / 2, -imageHeight / 2, MatrixOrder.Append);
+            matrix.Scale(factor, factor, MatrixOrder.Append);
+            matrix.Translate(dstWidth / 2, dstHeight / 2, MatrixOrder.Append);
+            return matrix;
         }
 
         /// <summary>
@@ -158,13 +158,13 @@ namespace CSCommon.Draw
         /// <returns>画像座標系の点</returns>
         public System.Windows.Point DisplayPoint2ImagePoint(System.Windows.Point displayPoint)
         {
-            Matrix Matrix = GetLocalMatrixFromImage(_ImageWidth, _ImageHeight, _TargetControl);
+            Matrix matrix = GetLocalMatrixFromImage(_ImageWidth, _ImageHeight, _TargetControl);
             // The inverse of the image-to-display matrix maps display points back to image points.
             // It is a pure scale plus translation, so it can be inverted whenever the factor is
             // not zero.
-            Matrix.Invert();
+            matrix.Invert();
 
-            return TransformPoint(displayPoint, Matrix);
+            return TransformPoint(displayPoint, matrix);
         }
 
         /// <summary>
@@ -174,9 +174,9 @@ namespace CSCommon.Draw
         /// <returns>表示座標系の点</returns>
         public System.Windows.Point ImagePoint2DisplayPoint(System.Windows.Point imagePoint)
         {
-            Matrix Matrix = GetLocalMatrixFromImage(_ImageWidth, _ImageHeight, _TargetControl);
+            Matrix matrix = GetLocalMatrixFromImage(_ImageWidth, _ImageHeight, _TargetControl);
 
-            return TransformPoint(imagePoint, Matrix);
+            return TransformPoint(imagePoint, matrix);
         }
 
         /// <summary>
@@ -189,11 +189,11 @@ namespace CSCommon.Draw
             // Only two opposite corners are transformed. Because the mapping has no rotation, they
             // still define the whole rectangle, and Rect normalizes the corners if their order
             // flips.
-            Matrix Matrix = GetLocalMatrixFromImage(_ImageWidth, _ImageHeight, _TargetControl);
-            Matrix.Invert();
+            Matrix matrix = GetLocalMatrixFromImage(_ImageWidth, _ImageHeight, _TargetControl);
+            matrix.Invert();
 
-            System.Windows.Point ltPt = TransformPoint(displayRect.TopLeft, Matrix);
-            System.Windows.Point rbPt = TransformPoint(displayRect.BottomRight, Matrix);
+            System.Windows.Point ltPt = TransformPoint(displayRect.TopLeft, matrix);
+            System.Windows.Point rbPt = TransformPoint(displayRect.BottomRight, matrix);
 
             return new System.Windows.Rect(ltPt, rbPt);
         }
@@ -205,10 +205,10 @@ namespace CSCommon.Draw
         /// <returns>表示座標系の矩形</returns>
         public System.Windows.Rect ImageRect2DisplayRect(System.Windows.Rect imageRect)
         {
-            Matrix Matrix = GetLocalMatrixFromImage(_ImageWidth, _ImageHeight, _TargetControl);
+            Matrix matrix = GetLocalMatrixFromImage(_ImageWidth, _ImageHeight, _TargetControl);
 
-            System.Windows.Point ltPt = TransformPoint(imageRect.TopLeft, Matrix);
-            System.Windows.Point rbPt = TransformPoint(imageRect.BottomRight, Matrix);
+            System.Windows.Point ltPt = TransformPoint(imageRect.TopLeft, matrix);
+            System.Windows.Point rbPt = TransformPoint(imageRect.BottomRight, matrix);
 
             return new System.Windows.Rect(ltPt, rbPt);
         }
@@ -223,9 +223,9 @@ namespace CSCommon.Draw
         /// <returns>表示座標系の点</returns>
         public static System.Windows.Point ImagePoint2DisplayPoint(int imageHeight, int imageWidth, Panel dispTarget, System.Windows.Point imagePoint)
         {
-            Matrix Matrix = GetLocalMatrixFromImage(imageWidth, imageHeight, dispTarget);
+            Matrix matrix = GetLocalMatrixFromImage(imageWidth, imageHeight, dispTarget);
 
-            return TransformPoint(imagePoint, Matrix);
+            return TransformPoint(imagePoint, matrix);
         }
 
         /// <summary>
@@ -240,9 +240,9 @@ namespace CSCommon.Draw
             System.Windows.Point ltPt;
             System.Windows.Point rbPt;
 
-            Matrix Matrix = GetLocalMatrixFromImage((float)srcContainerSize.Width, (float)srcContainerSize.Height, (float)dstContainerSize.Width, (float)dstContainerSize.Height);
-            ltPt = TransformPoint(srcRect.TopLeft, Matrix);
-            rbPt = TransformPoint(srcRect.BottomRight, Matrix);
+            Matrix matrix = GetLocalMatrixFromImage((float)srcContainerSize.Width, (float)srcContainerSize.Height, (float)dstContainerSize.Width, (float)dstContainerSize.Height);
+            ltPt = TransformPoint(srcRect.TopLeft, matrix);
+            rbPt = TransformPoint(srcRect.BottomRight, matrix);
 
             return new System.Windows.Rect(ltPt, rbPt);
         }

@@ -153,10 +153,10 @@ namespace FacePicker.Controls
 			{
 				// Truncates toward zero to a multiple of SmallChange. The remainder is taken in
 				// decimal, so a step such as 0.1 leaves none from 0.3.
-				decimal amari = (decimal)inValue % (decimal)SmallChange;
-				if (amari != 0)
+				decimal remainder = (decimal)inValue % (decimal)SmallChange;
+				if (remainder != 0)
 				{
-					return (double)((decimal)inValue - amari);
+					return (double)((decimal)inValue - remainder);
 				}
 				else
 				{
@@ -213,16 +213,16 @@ namespace FacePicker.Controls
 		{
 			// Rounds the slider to the nearest SmallChange step; setting Value raises this handler
 			// again with a remainder of 0.
-			double amari = (double)((decimal)SldValue.Value % (decimal)SmallChange);
-			if (Math.Abs(amari) > 0)
+			double remainder = (double)((decimal)SldValue.Value % (decimal)SmallChange);
+			if (Math.Abs(remainder) > 0)
 			{
-				if (amari >= SmallChange / 2)
+				if (remainder >= SmallChange / 2)
 				{
-					SldValue.Value += SmallChange - amari;
+					SldValue.Value += SmallChange - remainder;
 				}
 				else
 				{
-					SldValue.Value -= amari;
+					SldValue.Value -= remainder;
 				}
 			}
 			if (!ChangeFromOutside)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TypeView = FacePicker.Views.DlgCandidateView;
 
 namespace FacePicker.ViewModels
 {
